@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using ObnoRel.Framework.Windows;
 using UWS.Configuration;
 using UWS.Framework;
-using UWS.WinUICommons;
 
 namespace WebDevReplacer
 {
