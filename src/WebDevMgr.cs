@@ -176,14 +176,19 @@ namespace WebDevReplacer
                 var webDevDir = backupDir.Parent;
                 // GetFiles lists files only, so the backup subfolder is never moved into itself.
                 // Each move is retried, since a just-stopped process may still hold the file.
-                foreach (FileInfo msWebDevFile in webDevDir.GetFiles())
+                // A folder whose backup already holds files was replaced earlier: its files are
+                // copied hosts, so nothing is moved and the hosts are overwritten below.
+                if (backupDir.GetFiles().Length == 0)
                 {
-                    string destPath =
-                        Path.Combine(backupDir.FullName, msWebDevFile.Name);
-                    AttemptAfew(() =>
-                        {
-                        msWebDevFile.MoveTo(destPath);
-                        });
+                    foreach (FileInfo msWebDevFile in webDevDir.GetFiles())
+                    {
+                        string destPath =
+                            Path.Combine(backupDir.FullName, msWebDevFile.Name);
+                        AttemptAfew(() =>
+                            {
+                            msWebDevFile.MoveTo(destPath);
+                            });
+                    }
                 }
 
                 for (int i = 0; i < interactiveHostExes.Length; i++)
@@ -192,7 +197,7 @@ namespace WebDevReplacer
                     {
                         string destPath =
                             Path.Combine(webDevDir.FullName, exeFileName);
-                        File.Copy(interactiveHostExes[i], destPath);
+                        File.Copy(interactiveHostExes[i], destPath, true);
                     }
                 }
             }

@@ -150,6 +150,22 @@ namespace WebDevReplacer.Tests
         }
 
         [Fact]
+        public void ReplaceAfterANewVersionFolderKeepsTheEarlierBackup()
+        {
+            WebDevMgr.ReplaceMsWebDevWithUWS(true, true);
+            Directory.CreateDirectory(Path.Combine(devServer, "11.0"));
+            File.WriteAllText(Path.Combine(devServer, "11.0", "WebDev.WebServer40.exe"), "11.0");
+
+            Assert.True(WebDevMgr.ReplaceMsWebDevWithUWS(false, true));
+            Assert.Equal(new[] { "WebDev.WebServer.exe" },
+                Array.ConvertAll(Directory.GetFiles(Path.Combine(devServer, "9.0", "UWS_Backup")), Path.GetFileName));
+            Assert.Equal("11.0", File.ReadAllText(Path.Combine(devServer, "11.0", "UWS_Backup", "WebDev.WebServer40.exe")));
+            Assert.Equal(HostText(RuntimeVersion.NetFrameWork_V4, false),
+                File.ReadAllText(Path.Combine(devServer, "9.0", "WebDev.WebServer40.exe")));
+            Assert.False(WebDevMgr.UseX86WhenReplacingWebDev());
+        }
+
+        [Fact]
         public void RestoreButtonPutsTheOriginalsBack()
         {
             WebDevMgr.ReplaceMsWebDevWithUWS(true, true);
