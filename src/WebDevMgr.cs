@@ -406,6 +406,7 @@ namespace WebDevReplacer
                     savedProcess.WaitForExit(10000);
                 }
             }
+            webDevs.ForEach(webDev => webDev.Dispose());
 
             // The list is queried again so that processes which already exited are not touched,
             // and any started meanwhile are also killed.
@@ -434,6 +435,7 @@ namespace WebDevReplacer
                     }
                 }
             }
+            webDevs.ForEach(webDev => webDev.Dispose());
         }
     } // end of class WebDevReplacer
 } // end of namespace WebDevReplacer
