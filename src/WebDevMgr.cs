@@ -258,8 +258,8 @@ namespace WebDevReplacer
                 }
 
                 var webDevDir = backupDir.Parent;
-                var uwsInteractiveFiles = backupDir.GetFiles();
-                if (uwsInteractiveFiles.Length == 0)
+                var msWebDevFiles = backupDir.GetFiles();
+                if (msWebDevFiles.Length == 0)
                 {
                     continue;
                 }
@@ -272,19 +272,19 @@ namespace WebDevReplacer
                  
                 // Every file now in the version folder is deleted, not only the copied host files,
                 // before the backup files are moved back.
-                var msWebDevFiles = webDevDir.GetFiles();
-                foreach (FileInfo uwsInteractiveFile in msWebDevFiles)
+                var uwsInteractiveFiles = webDevDir.GetFiles();
+                foreach (FileInfo uwsInteractiveFile in uwsInteractiveFiles)
                 {
                     AttemptMeatCode deleter = () => uwsInteractiveFile.Delete();
                     AttemptAfew(deleter);
                 }
 
-                foreach (FileInfo uwsInteractiveFile in uwsInteractiveFiles)
+                foreach (FileInfo msWebDevFile in msWebDevFiles)
                 {
                     string destPath =
                         Path.Combine(webDevDir.FullName,
-                        uwsInteractiveFile.Name);
-                    File.Move(uwsInteractiveFile.FullName, destPath);
+                        msWebDevFile.Name);
+                    File.Move(msWebDevFile.FullName, destPath);
                 }
 
                 // This is a non-recursive delete. It throws if the backup still holds anything,
