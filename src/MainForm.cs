@@ -39,10 +39,10 @@ namespace WebDevReplacer
             // This is half of one button plus the gap between buttons. With the designer sizes,
             // (43 + 145 - 139) / 2 = 24, so the 32-bit button moves from 96 to 120 and restore
             // moves from 194 to 170.
-            int widthShift = (replaceWebDev32bit.Height + 
+            int verticalShift = (replaceWebDev32bit.Height + 
                 replaceWebDev64bit.Top - replaceWebDev32bit.Bottom) / 2;
-            replaceWebDev32bit.Top += widthShift;
-            restoreWebDev.Top -= widthShift;
+            replaceWebDev32bit.Top += verticalShift;
+            restoreWebDev.Top -= verticalShift;
         }
 
         private void UpdateControls()
