@@ -348,18 +348,18 @@ namespace WebDevReplacer
         internal static List<Process> GetRunningWebDevs()
         {
             var processes = new List<Process>();
-            foreach (string webDevExeFileName in webDevExeNames)
+            foreach (string webDevExeName in webDevExeNames)
             {
                 try
                 {
                     processes.AddRange(
-                        Process.GetProcessesByName(webDevExeFileName));
+                        Process.GetProcessesByName(webDevExeName));
                 }
                 catch (Exception err)
                 {
                     Trace.TraceWarning(
                         "Failed to get process info for {0} due to {1}",
-                        webDevExeFileName, err);
+                        webDevExeName, err);
                 }
             }
             return processes;
@@ -437,5 +437,5 @@ namespace WebDevReplacer
             }
             webDevs.ForEach(webDev => webDev.Dispose());
         }
-    } // end of class WebDevReplacer
+    } // end of class WebDevMgr
 } // end of namespace WebDevReplacer
