@@ -76,14 +76,12 @@ namespace WebDevReplacer
             {
                 return null;
             }
-            var webDevDirs = webDevFolderDir.GetDirectories();
-            return webDevDirs;
+            return webDevFolderDir.GetDirectories();
         }
 
         public static List<DirectoryInfo> GetBackupDirs()
         {
-            DirectoryInfo[] webDevDirs = GetWebDevFolders();
-            return GetBackupDirs(webDevDirs);
+            return GetBackupDirs(GetWebDevFolders());
         }
 
         public static List<DirectoryInfo> GetBackupDirs(DirectoryInfo[] webDevDirs)
@@ -223,8 +221,7 @@ namespace WebDevReplacer
             string value =
                 AppPoolRegistrationHelper.GetGlobalSettingValue(
                     needReplaceWebDevSettingName, "False");
-            bool need = Boolean.Parse(value);
-            return need;
+            return Boolean.Parse(value);
         }
 
         /// <summary>
@@ -235,8 +232,7 @@ namespace WebDevReplacer
             string value =
                 AppPoolRegistrationHelper.GetGlobalSettingValue(
                     useX86whenReplacingSettingName, "True");
-            bool use = Boolean.Parse(value);
-            return use;
+            return Boolean.Parse(value);
         }
 
         public static bool Restore(bool updateSettings)
@@ -275,8 +271,7 @@ namespace WebDevReplacer
                 var uwsInteractiveFiles = webDevDir.GetFiles();
                 foreach (FileInfo uwsInteractiveFile in uwsInteractiveFiles)
                 {
-                    AttemptMeatCode deleter = () => uwsInteractiveFile.Delete();
-                    AttemptAfew(deleter);
+                    AttemptAfew(() => uwsInteractiveFile.Delete());
                 }
 
                 foreach (FileInfo msWebDevFile in msWebDevFiles)
